@@ -311,7 +311,7 @@ namespace Selrelix.EROA.EmbeddedORB
                                 eEIOP_Error l_enEIOP_Error = (eEIOP_Error)l_oEIOP_Packet.readByte();
                                 if(l_enEIOP_Error == eEIOP_Error.eEIOP_ERROR_SKELETON_EXECUTION)
                                     throw new EmbeddedORBException("EIOP(EAO) error: " + l_enEIOP_Error + " - " + (eSkeletonExecutionError)l_oEIOP_Packet.readInt());
-                                else if (l_enEIOP_Error == eEIOP_Error.eEIOP_ERROR_CORRUPT_DATAPACKET)
+                                else if (l_enEIOP_Error == eEIOP_Error.eEIOP_ERROR_TRANSMISSION)
                                     throw new ORBCommException("Transmission error");
                                 else
                                     throw new EmbeddedORBException("EIOP error: " + l_enEIOP_Error);

@@ -41,4 +41,12 @@ namespace Selrelix.EROA.EmbeddedORB.Communication
 		/// <returns>The received eiop packet.</returns>
 		EIOP_DataPacket receive(int p_iTimeout);
 	}
+
+	/// <summary>
+	/// Adds a Synchronization setting on top of the base communication contract.
+	/// </summary>
+	public interface ORB_CommunicationSync : ORB_Communication
+	{
+		int Synchronization { get; set; }
+	}
 }

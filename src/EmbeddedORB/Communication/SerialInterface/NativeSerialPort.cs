@@ -21,10 +21,10 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.SerialInterface
         protected string a_osPortName = "COM1";
         protected NS_BAUD_RATES a_enBaudRate = NS_BAUD_RATES.CBR_9600;
         protected NS_WORD_LENGTH a_enWordLength = NS_WORD_LENGTH.BITS_8;  //8 Bits
-        protected NS_STOP_BITS a_enStopBits = NS_STOP_BITS.ONE_STOP_BIT; //1 Stopbit
-        protected NS_PARITY a_enParity = NS_PARITY.NO_PARITY;
-        protected NS_DTR_CONTROL a_enDTR_Control = NS_DTR_CONTROL.DTR_CONTROL_DISABLE;
-        protected NS_RTS_CONTROL a_enRTS_Control = NS_RTS_CONTROL.RTS_CONTROL_DISABLE;
+        protected NS_STOP_BITS a_enStopBits = NS_STOP_BITS.STOP_BITS_1; //1 Stopbit
+        protected NS_PARITY a_enParity = NS_PARITY.NONE;
+        protected NS_DTR_CONTROL a_enDTR_Control = NS_DTR_CONTROL.CONTROL_DISABLE;
+        protected NS_RTS_CONTROL a_enRTS_Control = NS_RTS_CONTROL.CONTROL_DISABLE;
         protected int a_iReadTimeOut = 100;
         protected int a_iWriteTimeOut = 100;
         protected int a_iInputBufferSize = 128;
