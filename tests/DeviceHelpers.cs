@@ -1,0 +1,84 @@
+using System.Collections.Generic;
+using Selrelix.EROA.EmbeddedORB;
+using Selrelix.EROA.EmbeddedORB.Communication;
+using Selrelix.EROA.EmbeddedORB.EIOP;
+using Selrelix.EROA.Stubs.Device;
+
+namespace Selrelix.EROA.Tests
+{
+    /// <summary>
+    /// A stub as a caller defines it: getter 2k and setter 2k+1 share the device's slot k.
+    /// </summary>
+    public class ValueStub : RemoteStub
+    {
+        public const uint TYPE_ID = 7;
+
+        public ValueStub(EmbeddedORBClient p_oORB, uint p_uiRemoteORBAddress, byte p_btRemoteObjectId)
+            : base(p_oORB, p_uiRemoteORBAddress, p_btRemoteObjectId, TYPE_ID) { }
+
+        public int IntValue { get { return getIntValue(0); } set { setIntValue(value, 1); } }
+        public float FloatValue { get { return getFloatValue(2); } set { setFloatValue(value, 3); } }
+        public double DoubleValue { get { return getDoubleValue(4); } set { setDoubleValue(value, 5); } }
+        public bool BoolValue { get { return getBoolValue(6); } set { setBoolValue(value, 7); } }
+        public byte ByteValue { get { return getByteValue(8); } set { setByteValue(value, 9); } }
+        public string String8Value { get { return getString8Value(10); } set { setString8Value(value, 11); } }
+        public string String16Value { get { return getString16Value(12); } set { setString16Value(value, 13); } }
+        public string String32Value { get { return getString32Value(14); } set { setString32Value(value, 15); } }
+        public string String64Value { get { return getString64Value(16); } set { setString64Value(value, 17); } }
+        public int Missing { get { return getIntValue(2 * EmbeddedDevice.SLOT_COUNT); } }
+    }
+
+    public class OtherStub : RemoteStub
+    {
+        public OtherStub(EmbeddedORBClient p_oORB, uint p_uiRemoteORBAddress, byte p_btRemoteObjectId)
+            : base(p_oORB, p_uiRemoteORBAddress, p_btRemoteObjectId, ValueStub.TYPE_ID + 1) { }
+    }
+
+    public static class TestDevice
+    {
+        public const uint ADDRESS = 0x10;
+        public const uint LOCAL_ADDRESS = 0x01;
+        public const string IDENTIFICATION = "Test Board";
+
+        public static EmbeddedDevice start()
+        {
+            return new EmbeddedDevice(ADDRESS, IDENTIFICATION, new Dictionary<string, uint> {
+                { "Values", ValueStub.TYPE_ID }, { "Arm::Motor", ValueStub.TYPE_ID } }, 0, 0);
+        }
+
+        /// <summary>
+        /// Hello, locate and one value set and read back through the link.
+        /// </summary>
+        public static void assertWorks(ORB_Communication p_oLink)
+        {
+            EmbeddedORBClient l_oClient = new EmbeddedORBClient(p_oLink, LOCAL_ADDRESS);
+            Xunit.Assert.Equal(IDENTIFICATION, l_oClient.hello(ADDRESS).a_osIdentification);
+            ValueStub l_oStub = (ValueStub)l_oClient.locate(ADDRESS, "Values", typeof(ValueStub));
+            l_oStub.String32Value = "through the link";
+            Xunit.Assert.Equal("through the link", l_oStub.String32Value);
+        }
+    }
+
+    /// <summary>
+    /// A link around a real one that drops the next Drops sends, as a lossy line would.
+    /// </summary>
+    public class DroppingLink : ORB_Communication
+    {
+        private ORB_Communication a_oLink;
+        public int Drops;
+
+        public DroppingLink(ORB_Communication p_oLink) { a_oLink = p_oLink; }
+
+        public int ReadTimeout { get { return a_oLink.ReadTimeout; } set { a_oLink.ReadTimeout = value; } }
+        public int WriteTimeout { get { return a_oLink.WriteTimeout; } set { a_oLink.WriteTimeout = value; } }
+        public bool isOpen() { return a_oLink.isOpen(); }
+        public void close() { a_oLink.close(); }
+        public EIOP_DataPacket receive(int p_iTimeout) { return a_oLink.receive(p_iTimeout); }
+
+        public void send(EIOP_DataPacket p_oEIOP_Packet)
+        {
+            if (Drops-- <= 0)
+                a_oLink.send(p_oEIOP_Packet);
+        }
+    }
+}
