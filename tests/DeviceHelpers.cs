@@ -1,8 +1,15 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
 using Selrelix.EROA.EmbeddedORB;
 using Selrelix.EROA.EmbeddedORB.Communication;
 using Selrelix.EROA.EmbeddedORB.EIOP;
 using Selrelix.EROA.Stubs.Device;
+
+// The tests share environment settings and the display.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Selrelix.EROA.Tests
 {
@@ -79,6 +86,28 @@ namespace Selrelix.EROA.Tests
         {
             if (Drops-- <= 0)
                 a_oLink.send(p_oEIOP_Packet);
+        }
+    }
+
+    /// <summary>
+    /// A pty that socat joins to the device stand-in's TCP port: the serial cable to the board.
+    /// </summary>
+    public class PtyCable : IDisposable
+    {
+        private Process a_oSocat;
+        public readonly string PortPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "pty-" + Guid.NewGuid().ToString("N"));
+
+        public PtyCable(int p_iTcpPort)
+        {
+            a_oSocat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + PortPath + " tcp:127.0.0.1:" + p_iTcpPort) { UseShellExecute = false });
+            for (int i = 0; (i < 100) && !File.Exists(PortPath); i++)
+                Thread.Sleep(50);
+        }
+
+        public void Dispose()
+        {
+            a_oSocat.Kill();
+            a_oSocat.WaitForExit();
         }
     }
 }
