@@ -28,6 +28,12 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.Sockets
 		private IPEndPoint a_oRemoteEndpoint = new IPEndPoint(IPAddress.Any,0);
 
 		/// <summary>
+		/// Whether the client came connected to a default remote host. Read once, because Mono
+		/// reports a bound socket as connected after its first datagram.
+		/// </summary>
+		private bool a_bConnected;
+
+		/// <summary>
 		/// Indicates successfully received packet.
 		/// </summary>
 		protected AutoResetEvent a_oPacketReceivedEvent = new AutoResetEvent(false);
@@ -53,6 +59,7 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.Sockets
 		public ORBCommUDP(UdpClient p_oUdpClient)
 		{
 			a_oUdpClient = p_oUdpClient;
+			a_bConnected = isOpen();
 			// Reception begins at construction, so packets arriving before the first receive call
 			// still set the event.
 			BeginReceive();
@@ -106,9 +113,12 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.Sockets
 		/// <param name="p_oEIOP_Packet">The packet to send.</param>
 		public void send(EIOP_DataPacket p_oEIOP_Packet)
 		{
-			// Socket.Send without an address requires the client to be connected to a default
-			// remote host.
-			a_oUdpClient.Client.Send(p_oEIOP_Packet.PacketStream);
+			// A connected client sends to its default remote host; a client that is only bound
+			// answers the endpoint it last received from.
+			if(a_bConnected)
+				a_oUdpClient.Client.Send(p_oEIOP_Packet.PacketStream);
+			else
+				a_oUdpClient.Client.SendTo(p_oEIOP_Packet.PacketStream, a_oRemoteEndpoint);
 		}
 
 		/// <summary>
@@ -139,9 +149,9 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.Sockets
 		/// </summary>
 		protected void BeginReceive()
 		{
-			// Reception is started only when the socket reports itself connected; an unconnected
-			// client passed to the constructor never receives anything.
-			if(isOpen())
+			// Reception is started once the socket is bound, by connecting or by binding it to a
+			// local endpoint; a client that is neither, or one that is closed, never receives.
+			if((a_oUdpClient.Client != null) && a_oUdpClient.Client.IsBound)
 			{
 				try
 				{                   
