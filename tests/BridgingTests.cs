@@ -25,15 +25,6 @@ namespace Selrelix.EROA.Tests
             a_oDevice.Dispose();
         }
 
-        private static int freePort()
-        {
-            TcpListener l_oListener = new TcpListener(IPAddress.Loopback, 0);
-            l_oListener.Start();
-            int l_iPort = ((IPEndPoint)l_oListener.LocalEndpoint).Port;
-            l_oListener.Stop();
-            return l_iPort;
-        }
-
         private static void assertWorksAndClose(ORB_Communication p_oLink)
         {
             TestDevice.assertWorks(p_oLink);
@@ -43,7 +34,7 @@ namespace Selrelix.EROA.Tests
         [Fact]
         public void TcpBridgeServesClientsUntilStopped()
         {
-            int l_iPort = freePort();
+            int l_iPort = TestDevice.closedPort();
             BridgingServerTCP l_oBridge = new BridgingServerTCP(IPAddress.Loopback, l_iPort, a_oDeviceLink);
             l_oBridge.startListener();
 

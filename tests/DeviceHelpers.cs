@@ -54,6 +54,18 @@ namespace Selrelix.EROA.Tests
         }
 
         /// <summary>
+        /// A TCP port on 127.0.0.1 that nobody serves.
+        /// </summary>
+        public static int closedPort()
+        {
+            System.Net.Sockets.TcpListener l_oListener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l_oListener.Start();
+            int l_iPort = ((System.Net.IPEndPoint)l_oListener.LocalEndpoint).Port;
+            l_oListener.Stop();
+            return l_iPort;
+        }
+
+        /// <summary>
         /// Hello, locate and one value set and read back through the link.
         /// </summary>
         public static void assertWorks(ORB_Communication p_oLink)
