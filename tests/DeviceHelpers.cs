@@ -79,12 +79,14 @@ namespace Selrelix.EROA.Tests
     }
 
     /// <summary>
-    /// A link around a real one that drops the next Drops sends, as a lossy line would.
+    /// A link around a real one that drops the next Drops sends and spoils the CRC of the next
+    /// Corruptions, as a noisy line would.
     /// </summary>
     public class DroppingLink : ORB_Communication
     {
         private ORB_Communication a_oLink;
         public int Drops;
+        public int Corruptions;
 
         public DroppingLink(ORB_Communication p_oLink) { a_oLink = p_oLink; }
 
@@ -96,6 +98,8 @@ namespace Selrelix.EROA.Tests
 
         public void send(EIOP_DataPacket p_oEIOP_Packet)
         {
+            if (Corruptions-- > 0)
+                p_oEIOP_Packet.CRC ^= 1;
             if (Drops-- <= 0)
                 a_oLink.send(p_oEIOP_Packet);
         }

@@ -74,7 +74,7 @@ namespace Selrelix.EROA.Tests
         }
 
         [Fact]
-        public void LostRequestIsSentAgainWhileRetriesLast()
+        public void LostOrCorruptedRequestIsSentAgainWhileRetriesLast()
         {
             DroppingLink l_oLossy = new DroppingLink(a_oLink);
             EmbeddedORBClient l_oClient = new EmbeddedORBClient(l_oLossy, TestDevice.LOCAL_ADDRESS);
@@ -87,9 +87,16 @@ namespace Selrelix.EROA.Tests
             l_oLossy.Drops = 1;
             Assert.Equal(5, l_oStub.IntValue);
 
+            l_oLossy.Corruptions = 1;
+            l_oStub.IntValue = 6;
+            Assert.Equal(6, l_oStub.IntValue);
+
             l_oClient.Retries = 0;
             l_oLossy.Drops = 1;
             Assert.Throws<ORBCommException>(() => l_oStub.IntValue);
+            l_oLossy.Corruptions = 1;
+            Exception l_oError = Assert.Throws<ORBCommException>(() => l_oStub.IntValue);
+            Assert.Equal("Transmission error", l_oError.InnerException.Message);
         }
 
         [Fact]
