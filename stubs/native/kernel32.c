@@ -1,9 +1,10 @@
 /* Stand-in for the kernel32.dll functions that the library calls, for Mono on Linux: the serial
    port API on a tty through termios (NativeSerialPort), and the events that D2XX_Driver waits on,
-   signalled by the FTD2XX stand-in while data waits on a device. A handle is the tty's file
-   descriptor. */
+   signalled by the FTD2XX stand-in while data waits on a device. A port's handle is the tty's
+   file descriptor; a port opened with a share mode of 0 is locked against other opens. */
+#include <stdint.h>
 #include <stdio.h>
-#include <stdlib.h>
+#include <sys/file.h>
 #include "standin.h"
 
 typedef struct {
@@ -22,6 +23,9 @@ typedef struct {
 
 #define MAX_PORTS 64
 static struct { int fd; DCB dcb; COMMTIMEOUTS timeouts; } ports[MAX_PORTS];
+#define MAX_EVENTS 64
+static standin_event events[MAX_EVENTS];
+static int event_used[MAX_EVENTS];
 static unsigned last_error;
 
 /* The entry of handle h; port(-1) finds a free one. */
@@ -44,6 +48,11 @@ int CreateFile(const char *name, unsigned access, unsigned share, int security, 
 		last_error = errno;
 		return -1;
 	}
+	if (share == 0 && flock(fd, LOCK_EX | LOCK_NB) != 0) {
+		last_error = errno;
+		close(fd);
+		return -1;
+	}
 	memset(&ports[i], 0, sizeof ports[i]);
 	ports[i].fd = fd + 1;
 	ports[i].dcb.BaudRate = 9600;
@@ -51,10 +60,16 @@ int CreateFile(const char *name, unsigned access, unsigned share, int security, 
 	return fd;
 }
 
-int CloseHandle(int h)
+/* An event from CreateEvent, or a port's handle. */
+int CloseHandle(intptr_t handle)
 {
-	int i = port(h);
-	if (i < 0) return 0;
+	standin_event *event = (standin_event *)handle;
+	int h = (int)handle, i;
+	if (event >= events && event < events + MAX_EVENTS) {
+		event_used[event - events] = 0;
+		return 1;
+	}
+	if ((i = port(h)) < 0) return 0;
 	ports[i].fd = 0;
 	return close(h) == 0;
 }
@@ -124,16 +139,24 @@ unsigned GetLastError(void)
 	return last_error;
 }
 
+/* NULL when all MAX_EVENTS events are in use. */
 void *CreateEvent(void *attributes, int manual_reset, int initial_state, const char *name)
 {
-	standin_event *event = malloc(sizeof *event);
-	event->fd = -1;
-	return event;
+	for (int i = 0; i < MAX_EVENTS; i++)
+		if (!event_used[i]) {
+			event_used[i] = 1;
+			events[i].fd = -1;
+			return &events[i];
+		}
+	last_error = EMFILE;
+	return NULL;
 }
 
-/* 0 (WAIT_OBJECT_0) when data waits on the event's device within ms, else 0x102 (WAIT_TIMEOUT). */
+/* 0 (WAIT_OBJECT_0) when data waits on the event's device within ms, else 0x102 (WAIT_TIMEOUT);
+   0xFFFFFFFF (WAIT_FAILED) for no event. */
 int WaitForSingleObject(standin_event *event, int ms)
 {
+	if (!event) return -1;
 	if (event->fd < 0) {
 		usleep(ms * 1000);
 		return 0x102;

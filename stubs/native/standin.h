@@ -43,18 +43,23 @@ static inline int standin_configure(int fd, unsigned baud, int bits, int parity,
 	return tcsetattr(fd, TCSANOW, &t) == 0;
 }
 
-/* 1 when data waits on fd within ms milliseconds. */
-static inline int standin_wait(int fd, int ms)
-{
-	struct pollfd p = { fd, POLLIN, 0 };
-	return poll(&p, 1, ms < 0 ? 0 : ms) > 0 && (p.revents & POLLIN);
-}
-
 static inline long standin_now(void)
 {
 	struct timespec ts;
 	clock_gettime(CLOCK_MONOTONIC, &ts);
 	return ts.tv_sec * 1000L + ts.tv_nsec / 1000000L;
+}
+
+/* 1 when data waits on fd within ms milliseconds. A signal, such as those of Mono's garbage
+   collector, does not end the wait. */
+static inline int standin_wait(int fd, int ms)
+{
+	struct pollfd p = { fd, POLLIN, 0 };
+	long end = standin_now() + (ms < 0 ? 0 : ms);
+	int n;
+	while ((n = poll(&p, 1, (int)(end > standin_now() ? end - standin_now() : 0))) < 0 && errno == EINTR)
+		;
+	return n > 0 && (p.revents & POLLIN);
 }
 
 /* Reads count bytes, waiting at most ms milliseconds in all; returns how many came. */
