@@ -38,6 +38,8 @@ namespace Selrelix.EROA.Tests
             BridgingServerTCP l_oBridge = new BridgingServerTCP(IPAddress.Loopback, l_iPort, a_oDeviceLink);
             l_oBridge.startListener();
 
+            // The answer to an earlier request, come late, is not handed to the next client.
+            TestDevice.sendHello(a_oDeviceLink, 200);
             assertWorksAndClose(ORB_CommunicationFactory.createTCP("127.0.0.1", l_iPort));
             assertWorksAndClose(ORB_CommunicationFactory.createTCP("127.0.0.1", l_iPort));
 

@@ -76,17 +76,33 @@ namespace Selrelix.EROA.Tests
             l_oStub.String32Value = "through the link";
             Xunit.Assert.Equal("through the link", l_oStub.String32Value);
         }
+
+        /// <summary>
+        /// Sends a hello request with the given id past any client, as an earlier request would
+        /// have been, so that its answer comes in unasked.
+        /// </summary>
+        public static void sendHello(ORB_Communication p_oLink, byte p_btRequestId)
+        {
+            EIOP_DataPacket l_oRequest = new EIOP_DataPacket();
+            l_oRequest.SourceAddress = LOCAL_ADDRESS;
+            l_oRequest.DestinationAddress = ADDRESS;
+            l_oRequest.MessageType = eEIOP_MessageType.eEIOP_MESSAGE_HELLO_REQUEST;
+            l_oRequest.RequestId = p_btRequestId;
+            l_oRequest.calculateCRC();
+            p_oLink.send(l_oRequest);
+        }
     }
 
     /// <summary>
-    /// A link around a real one that drops the next Drops sends and spoils the CRC of the next
-    /// Corruptions, as a noisy line would.
+    /// A link around a real one that drops the next Drops sends, spoils the CRC of the next
+    /// Corruptions and then fails the next Failures sends, as a noisy line would.
     /// </summary>
     public class DroppingLink : ORB_Communication
     {
         private ORB_Communication a_oLink;
         public int Drops;
         public int Corruptions;
+        public int Failures;
 
         public DroppingLink(ORB_Communication p_oLink) { a_oLink = p_oLink; }
 
@@ -100,6 +116,8 @@ namespace Selrelix.EROA.Tests
         {
             if (Corruptions-- > 0)
                 p_oEIOP_Packet.CRC ^= 1;
+            if ((Drops <= 0) && (Failures-- > 0))
+                throw new IOException("Line down");
             if (Drops-- <= 0)
                 a_oLink.send(p_oEIOP_Packet);
         }

@@ -101,13 +101,16 @@ namespace Selrelix.EROA.Bridging
                 a_oListenerThread.Abort();
                 a_oListenerThread = null;
 
-                foreach (BridgingThread oBridgingThread in a_oBridgingThreadList)
+                lock (a_oBridgingThreadList)
                 {
-                    // Client threads are only asked to stop; each one leaves at its next loop
-                    // check and closes its own connection.
-                    oBridgingThread.Running = false;
+                    foreach (BridgingThread oBridgingThread in a_oBridgingThreadList)
+                    {
+                        // Client threads are only asked to stop; each one leaves at its next loop
+                        // check and closes its own connection.
+                        oBridgingThread.Running = false;
+                    }
+                    a_oBridgingThreadList.Clear();
                 }
-                a_oBridgingThreadList.Clear();
             }
         }
 
@@ -119,15 +122,29 @@ namespace Selrelix.EROA.Bridging
 
         private void runListening()
         {
-            // Any exception, including the one from stopping the listener, ends the accept loop
-            // silently.
+            // A socket error while accepting one client or starting its bridge drops that client
+            // only; the loop ends once stopListener has stopped the listener or started another
+            // thread, and any other exception also ends it.
             try
             {
-                while (true)
+                while (a_oListenerThread == Thread.CurrentThread)
                 {
-                    TcpClient oClient = a_oTCP_Listener.AcceptTcpClient();
-                    // The list is also cleared from stopListener on another thread without a lock.
-                    a_oBridgingThreadList.Add(new BridgingThread(oClient, a_oDestinationInterface));
+                    TcpClient oClient = null;
+                    try
+                    {
+                        oClient = a_oTCP_Listener.AcceptTcpClient();
+                        lock (a_oBridgingThreadList)
+                        {
+                            // Bridges whose client has gone are dropped from the list.
+                            a_oBridgingThreadList.RemoveAll(oBridgingThread => !oBridgingThread.Running);
+                            a_oBridgingThreadList.Add(new BridgingThread(oClient, a_oDestinationInterface));
+                        }
+                    }
+                    catch (SocketException)
+                    {
+                        if (oClient != null)
+                            oClient.Close();
+                    }
                 }
             }
             catch (Exception) { }

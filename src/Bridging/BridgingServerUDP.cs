@@ -68,11 +68,13 @@ namespace Selrelix.EROA.Bridging
         }
 
         /// <summary>
-        /// The finalizer only stops the thread; the UdpClient is not closed here or in Dispose.
+        /// The finalizer, like Dispose, stops the thread and closes the UdpClient, which frees the
+        /// port.
         /// </summary>
         ~BridgingServerUDP()
         {
             stopListener();
+            a_oUdpClient.Close();
         }
 
         #endregion
@@ -132,6 +134,7 @@ namespace Selrelix.EROA.Bridging
         public void Dispose()
         {
             stopListener();
+            a_oUdpClient.Close();
         }
 
         #endregion

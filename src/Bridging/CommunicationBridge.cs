@@ -73,9 +73,9 @@ namespace Selrelix.EROA.Bridging
                     //3. loop until response received
                     do
                     {
-                        //4. receive response
+                        //4. receive response; a late answer to another request is dropped
                         l_oReceptionPacket = a_oDestinationInterface.receive(p_iTimeout);
-                    } while (l_oReceptionPacket.RequestId < l_btRequestId);
+                    } while (l_oReceptionPacket.RequestId != l_btRequestId);
                 }
                 //5. send response
                 a_oSourceInterface.send(l_oReceptionPacket);
