@@ -30,6 +30,8 @@ namespace Selrelix.EROA.Tests
         [Fact]
         public void HalfDuplexSerialLinkWorks()
         {
+            // A baudrate the port refuses leaves it free for the next open.
+            Assert.Throws<ApplicationException>(() => ORB_CommunicationFactory.createSerialHalfDuplex(a_oCable.PortPath, 12345));
             ORB_Communication l_oLink = ORB_CommunicationFactory.createSerialHalfDuplex(a_oCable.PortPath, 115200);
             TestDevice.assertWorks(l_oLink);
             l_oLink.close();
@@ -54,6 +56,7 @@ namespace Selrelix.EROA.Tests
             ORB_Communication l_oLink = ORB_CommunicationFactory.createICC(3);
             TestDevice.assertWorks(l_oLink);
             l_oLink.close();
+            Assert.False(l_oLink.isOpen());
         }
 
         [Fact]

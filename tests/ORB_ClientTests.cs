@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using Selrelix.EROA.EmbeddedORB;
 using Selrelix.EROA.EmbeddedORB.Communication;
+using Selrelix.EROA.EmbeddedORB.EIOP;
 using Selrelix.EROA.Stubs.Device;
 using Xunit;
 
@@ -41,7 +43,8 @@ namespace Selrelix.EROA.Tests
         public void LocateReturnsTheCallersStubOrThrows()
         {
             Assert.IsType<ValueStub>(a_oClient.locate(TestDevice.ADDRESS, "Values", typeof(ValueStub)));
-            Assert.Throws<RemoteObjectNotFoundException>(() => a_oClient.locate(TestDevice.ADDRESS, "Nothing", typeof(ValueStub)));
+            Exception l_oNotFound = Assert.Throws<RemoteObjectNotFoundException>(() => a_oClient.locate(TestDevice.ADDRESS, "Nothing", typeof(ValueStub)));
+            Assert.Equal(eEIOP_Error.eEIOP_ERROR_OBJECT_NOT_FOUND, Assert.IsType<EIOP_Exception>(l_oNotFound.InnerException).EIOP_ErrorCode);
             Assert.Throws<RemoteObjectNotFoundException>(() => a_oClient.locate(TestDevice.ADDRESS, "Values", typeof(OtherStub)));
         }
 
@@ -69,8 +72,8 @@ namespace Selrelix.EROA.Tests
             Assert.Equal("thirty-two", l_oStub.String32Value);
             Assert.Equal(new string('x', 64), l_oStub.String64Value);
 
-            Exception l_oError = Assert.Throws<ORBCommException>(() => l_oStub.Missing);
-            Assert.Contains("eEIOP_ERROR_FUNCTION_NOT_FOUND", l_oError.InnerException.Message);
+            EIOP_Exception l_oError = Assert.Throws<EIOP_Exception>(() => l_oStub.Missing);
+            Assert.Equal(eEIOP_Error.eEIOP_ERROR_FUNCTION_NOT_FOUND, l_oError.EIOP_ErrorCode);
         }
 
         [Fact]
@@ -91,12 +94,41 @@ namespace Selrelix.EROA.Tests
             l_oStub.IntValue = 6;
             Assert.Equal(6, l_oStub.IntValue);
 
+            // The resend after a lost request fails once, which spends the last retry.
+            l_oLossy.Drops = 1;
+            l_oLossy.Failures = 1;
+            Assert.Equal(6, l_oStub.IntValue);
+
             l_oClient.Retries = 0;
             l_oLossy.Drops = 1;
             Assert.Throws<ORBCommException>(() => l_oStub.IntValue);
             l_oLossy.Corruptions = 1;
             Exception l_oError = Assert.Throws<ORBCommException>(() => l_oStub.IntValue);
             Assert.Equal("Transmission error", l_oError.InnerException.Message);
+        }
+
+        [Fact]
+        public void LateAnswerIsDiscardedAfterTheRequestIdWraps()
+        {
+            for (int i = 0; i < 260; i++)
+                a_oClient.hello(TestDevice.ADDRESS);
+            TestDevice.sendHello(a_oLink, 250);
+            Assert.Equal(TestDevice.IDENTIFICATION, a_oClient.hello(TestDevice.ADDRESS).a_osIdentification);
+        }
+
+        [Fact]
+        public void AnswersThatArriveBeforeReceiveAreEachRead()
+        {
+            ORB_Communication l_oUdpLink = ORB_CommunicationFactory.createUDP("127.0.0.1", a_oDevice.UdpPort);
+            foreach (ORB_Communication l_oLink in new[] { a_oLink, l_oUdpLink })
+            {
+                TestDevice.sendHello(l_oLink, 1);
+                TestDevice.sendHello(l_oLink, 2);
+                Thread.Sleep(200);
+                Assert.Equal(1, l_oLink.receive(300).RequestId);
+                Assert.Equal(2, l_oLink.receive(300).RequestId);
+            }
+            l_oUdpLink.close();
         }
 
         [Fact]

@@ -295,7 +295,7 @@ namespace Selrelix.EROA.EmbeddedORB
                 try
                 {
                     // The remaining time can be zero or negative near the deadline; the USB
-                    // receive then falls back to waiting its full timeout.
+                    // receive then waits no longer.
                     l_oEIOP_Packet = a_oCommInterface.receive(l_iEndTick - Environment.TickCount);
 
                     //check address..
@@ -310,23 +310,34 @@ namespace Selrelix.EROA.EmbeddedORB
                             {
                                 eEIOP_Error l_enEIOP_Error = (eEIOP_Error)l_oEIOP_Packet.readByte();
                                 if(l_enEIOP_Error == eEIOP_Error.eEIOP_ERROR_SKELETON_EXECUTION)
-                                    throw new EmbeddedORBException("EIOP(EAO) error: " + l_enEIOP_Error + " - " + (eSkeletonExecutionError)l_oEIOP_Packet.readInt());
+                                {
+                                    eSkeletonExecutionError l_enExecutionError = (eSkeletonExecutionError)l_oEIOP_Packet.readInt();
+                                    throw new EIOP_ExecException("EIOP(EAO) error: " + l_enEIOP_Error + " - " + l_enExecutionError, l_enExecutionError);
+                                }
                                 else if (l_enEIOP_Error == eEIOP_Error.eEIOP_ERROR_TRANSMISSION)
                                     throw new ORBCommException("Transmission error");
                                 else
-                                    throw new EmbeddedORBException("EIOP error: " + l_enEIOP_Error);
+                                    throw new EIOP_Exception("EIOP error: " + l_enEIOP_Error, l_enEIOP_Error);
                             }
                             else
                                 return l_oEIOP_Packet;
                         }
-                        else if (l_oEIOP_Packet.RequestId >= (byte)(a_btActualRequestId - 1))
+                        // An id up to 127 ahead of the expected one, counted with the byte wrap, is
+                        // newer; any other id is a late answer and is discarded.
+                        else if ((sbyte)(l_oEIOP_Packet.RequestId - (byte)(a_btActualRequestId - 1)) > 0)
                             throw new ORBCommException("Invalid Request Id!");
                     }
                 }
+                catch (EmbeddedORBException)
+                {
+                    // Errors the remote ORB reports keep their type and code, so they are not
+                    // retried.
+                    throw;
+                }
                 catch (Exception e)
                 {
-                    // Every failure, including protocol errors thrown just above, leaves this
-                    // method wrapped as ORBCommException, which makes them retryable in locate.
+                    // Every other failure leaves this method wrapped as ORBCommException, which
+                    // makes it retryable in locate.
                     throw new ORBCommException("Communication Error.", e);
                 }
             } while (l_iEndTick >= Environment.TickCount);

@@ -115,14 +115,14 @@ namespace Selrelix.EROA.EmbeddedORB
                     try
                     {
                         oResponsePacket = a_oORB.receiveDataResponse();
-                        // Success zeroes the budget, and the decrement below takes it to -1, which
-                        // ends the loop.
+                        // Success zeroes the budget, and the response ends the loop.
                         a_iRetries = 0;
                     }
                     catch (ORBCommException)
                     {
-                        // Out of budget or no stored request, so the error propagates.
-                        if (a_iRetries == 0 || a_oRequestedPacket == null)
+                        // Out of budget or no stored request, so the error propagates. A resend
+                        // that spent the last retry takes the budget below zero.
+                        if (a_iRetries <= 0 || a_oRequestedPacket == null)
                         {
                             throw;
                         }
@@ -135,10 +135,11 @@ namespace Selrelix.EROA.EmbeddedORB
                         // throw, which ends this call.
                         sendDataRequest(a_oRequestedPacket);
                     }
-                    // Each failed receive also uses up one retry.
+                    // Each failed receive also uses up one retry; the response to a resend is
+                    // always read.
                     a_iRetries--;
                 }
-                while (a_iRetries >= 0);
+                while (oResponsePacket == null);
             }
             finally
             {

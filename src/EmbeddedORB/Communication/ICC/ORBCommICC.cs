@@ -60,6 +60,7 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.ICC
             if (isOpen())
             {
                 ICCClose(a_oHandle);
+                a_oHandle = 0;
             }
         }
 

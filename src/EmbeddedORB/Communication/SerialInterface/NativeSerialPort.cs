@@ -191,6 +191,8 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.SerialInterface
             if (!SetCommState(a_oHandle, ref l_structControlSetting))
             {
                 uint l_uiErrorNumber = GetLastError();
+                // The port is closed again, so a later open is not locked out.
+                close();
                 throw new ApplicationException("Comm Port Can Not Be Configured" + l_uiErrorNumber);
             }
         }
@@ -247,7 +249,10 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.SerialInterface
 
             OVERLAPPED l_stOverlapped = new OVERLAPPED();
 
-            WriteFile(a_oHandle, a_btWriteBytes, a_btWriteBytes.Length, ref lpNumberOfBytesWritten, ref l_stOverlapped);
+            // A failed or short write throws, as a read that gets no byte does.
+            if (!WriteFile(a_oHandle, a_btWriteBytes, a_btWriteBytes.Length, ref lpNumberOfBytesWritten, ref l_stOverlapped)
+                || (lpNumberOfBytesWritten != a_btWriteBytes.Length))
+                throw new Exception("Byte write timeout.");
         }
         #endregion
     }

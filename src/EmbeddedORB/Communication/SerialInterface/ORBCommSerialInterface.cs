@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO.Ports;
 using System.Threading;
 using Selrelix.EROA.EmbeddedORB.EIOP;
@@ -22,10 +23,12 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.SerialInterface
 
 		protected SerialPort a_oSerialPort;
 		/// <summary>
-		/// One shared handler assembles bytes from the serial event thread into packets.
+		/// One shared handler assembles bytes from the serial event thread into packets, which are
+		/// queued and counted until receive takes them.
 		/// </summary>
 		protected PacketReceptionHandler a_oReceptionHandler = new PacketReceptionHandler();
-		protected AutoResetEvent a_oPacketReceivedEvent = new AutoResetEvent(false);
+		protected ConcurrentQueue<EIOP_DataPacket> a_oReceivedPackets = new ConcurrentQueue<EIOP_DataPacket>();
+		protected Semaphore a_oPacketReceivedEvent = new Semaphore(0, int.MaxValue);
 
 		#endregion
 
@@ -87,9 +90,10 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.SerialInterface
 		{
 			if (a_oPacketReceivedEvent.WaitOne(p_iTimeout, false))
 			{
-				// Returns the handler's last finished packet; a new packet arriving before this
-				// read may replace it.
-				return a_oReceptionHandler.ReceivedDataPacket;
+				// Returns the oldest finished packet.
+				EIOP_DataPacket l_oPacket;
+				a_oReceivedPackets.TryDequeue(out l_oPacket);
+				return l_oPacket;
 			}
 			throw new ORBCommunicationException("ORB communication timeout.");
 		}
@@ -142,14 +146,15 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.SerialInterface
 					while (a_oSerialPort.BytesToRead > 0)
 					{
 						a_oReceptionHandler.receiveByte((byte)a_oSerialPort.ReadByte());
-					}
 
-					// Paket komplett??
-					if (a_oReceptionHandler.Mode == ReceptionMode.Finished)
-					{
-						// Signals receive only once the handler reports a complete packet; read
-						// errors are swallowed.
-						a_oPacketReceivedEvent.Set();
+						// Paket komplett??
+						if (a_oReceptionHandler.Mode == ReceptionMode.Finished)
+						{
+							// Each complete packet is queued at once, so the bytes after it start
+							// the next one; read errors are swallowed.
+							a_oReceivedPackets.Enqueue(a_oReceptionHandler.ReceivedDataPacket);
+							a_oPacketReceivedEvent.Release();
+						}
 					}
 
 				}

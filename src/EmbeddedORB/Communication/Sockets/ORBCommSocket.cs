@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Net.Sockets;
 using System.Threading;
 using Selrelix.EROA.EmbeddedORB.EIOP;
@@ -16,7 +17,8 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.Sockets
         protected PacketReceptionHandler a_oReceptionHandler = new PacketReceptionHandler();       
         protected Byte[] a_abtReceivedByte = new byte[1];
 
-        protected AutoResetEvent a_oPacketReceivedEvent = new AutoResetEvent(false);
+        protected ConcurrentQueue<EIOP_DataPacket> a_oReceivedPackets = new ConcurrentQueue<EIOP_DataPacket>();
+        protected Semaphore a_oPacketReceivedEvent = new Semaphore(0, int.MaxValue);
 
         public ORBCommSocket(Socket p_oSocket)
         {
@@ -33,7 +35,7 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.Sockets
         /// <summary>
         /// After a bad frame (EIOP_DataPacketException) receiving simply continues. A zero-byte
         /// read, a listed disconnect error or a disposed socket stops receiving, resets the handler
-        /// and sets the event, so a waiting receive wakes and throws a timeout.
+        /// and signals once with no packet, so a waiting receive wakes and throws a timeout.
         /// </summary>
         protected void ReadCallback(IAsyncResult p_oAsyncResult)
         {
@@ -49,7 +51,9 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.Sockets
 
                     if (a_oReceptionHandler.Mode == ReceptionMode.Finished)
                     {
-                        a_oPacketReceivedEvent.Set();
+                        // Queued at once, so the handler is free for the next frame's bytes.
+                        a_oReceivedPackets.Enqueue(a_oReceptionHandler.ReceivedDataPacket);
+                        a_oPacketReceivedEvent.Release();
                     }
                     beginReceiveAgain = true;
                 }
@@ -84,7 +88,7 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.Sockets
             else
             {
                 a_oReceptionHandler.reset();
-                a_oPacketReceivedEvent.Set();
+                a_oPacketReceivedEvent.Release();
             }
         }
 
@@ -126,15 +130,15 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.Sockets
         }
 
         /// <summary>
-        /// The Finished check tells a real packet apart from the wake-up that is signalled on
-        /// disconnect. The returned object belongs to the handler, so read it before the next frame
-        /// can complete.
+        /// An empty queue tells the wake-up that is signalled on disconnect apart from a real
+        /// packet. Packets are returned in the order they arrived.
         /// </summary>
         public EIOP_DataPacket receive(int p_iTimeout)
         {
-            if (a_oPacketReceivedEvent.WaitOne(p_iTimeout, false) && a_oReceptionHandler.Mode == ReceptionMode.Finished)
+            EIOP_DataPacket l_oPacket;
+            if (a_oPacketReceivedEvent.WaitOne(p_iTimeout, false) && a_oReceivedPackets.TryDequeue(out l_oPacket))
             {
-                return a_oReceptionHandler.ReceivedDataPacket;
+                return l_oPacket;
             }
             else
             {

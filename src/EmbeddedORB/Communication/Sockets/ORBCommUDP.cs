@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Net.Sockets;
 using System.Net;
 using System.Threading;
@@ -34,9 +35,14 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.Sockets
 		private bool a_bConnected;
 
 		/// <summary>
-		/// Indicates successfully received packet.
+		/// Received packets, in the order they arrived, until receive takes them.
 		/// </summary>
-		protected AutoResetEvent a_oPacketReceivedEvent = new AutoResetEvent(false);
+		protected ConcurrentQueue<EIOP_DataPacket> a_oReceivedPackets = new ConcurrentQueue<EIOP_DataPacket>();
+
+		/// <summary>
+		/// Indicates successfully received packet, one count for each packet in the queue.
+		/// </summary>
+		protected Semaphore a_oPacketReceivedEvent = new Semaphore(0, int.MaxValue);
 
 		/// <summary>
 		/// Remote end point of the Cmounication.
@@ -129,9 +135,10 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.Sockets
 		{
 			if(a_oPacketReceivedEvent.WaitOne(p_iTimeout,false))
 			{
-				// The packet is read from the shared handler, which the callback thread may
-				// already be resetting for the next datagram.
-				return a_oReceptionHandler.ReceivedDataPacket;
+				// The oldest packet is taken from the queue, which the callback thread only adds to.
+				EIOP_DataPacket l_oPacket;
+				a_oReceivedPackets.TryDequeue(out l_oPacket);
+				return l_oPacket;
 			}
 			else
 			{
@@ -188,10 +195,11 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.Sockets
 					a_oReceptionHandler.receiveByte(abtPacket[iLength]);
 					if(a_oReceptionHandler.Mode == ReceptionMode.Finished)
 					{
-						// The event is auto-reset and holds only one signal, so if two packets
-						// finish before receive runs, the caller wakes once and reads only the
-						// latest handler state.
-						a_oPacketReceivedEvent.Set();
+						// The packet is queued and counted, so packets that finish before receive
+						// runs are each read in turn.
+						a_oReceivedPackets.Enqueue(a_oReceptionHandler.ReceivedDataPacket);
+						a_oPacketReceivedEvent.Release();
+						break;
 					}
 				}
 			}

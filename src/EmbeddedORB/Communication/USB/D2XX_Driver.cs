@@ -119,6 +119,8 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.USB
         /// </summary>
         [DllImport("kernel32.dll", SetLastError = true)]
         private static extern int WaitForSingleObject(IntPtr handle, int milliseconds);
+        [DllImport("kernel32.dll")]
+        private static extern bool CloseHandle(IntPtr hObject);
         [DllImport("FTD2XX.dll")]
         private static extern FT_STATUS FT_SetChars(UInt32 ftHandle, byte uEventCh,
             byte uEventChEn, byte uErrorCh, byte uErrorChEn);
@@ -210,7 +212,8 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.USB
             UInt32 uiNumDevices = 0;
             UInt32 uiFlags = 0;
             UInt32 uiLocationId = 0;
-            // Buffers are reused for every device, so each string is cut at its first zero byte.
+            // Buffers are reused for every device and cleared before each query, and each string
+            // is cut at its first zero byte.
             byte[] pvSerial = new byte[16];
             byte[] pvDescription = new byte[64];
 
@@ -229,7 +232,9 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.USB
                     // flag-dependent information... is ignored...
                     oDeviceInformation.DeviceNumber = uiIndex;
                     // The status is ignored; on failure the fields keep their defaults and the
-                    // stale buffers are parsed.
+                    // cleared buffers give empty strings.
+                    Array.Clear(pvSerial, 0, pvSerial.Length);
+                    Array.Clear(pvDescription, 0, pvDescription.Length);
                     FT_GetDeviceInfoDetail(uiIndex, ref uiFlags, ref oDeviceInformation.DeviceType,
                         ref oDeviceInformation.DeviceId, ref oDeviceInformation.LocationId,
                         pvSerial, pvDescription, ref uiLocationId);
@@ -492,9 +497,10 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.USB
         {
             try
             {
-                // The reception event handle is not closed, and the port handle keeps its old
-                // value.
+                // The reception event handle is closed, and the port handle keeps its old value.
                 FT_Close(a_PortHandle);
+                CloseHandle(a_oReceptionEvent);
+                a_oReceptionEvent = IntPtr.Zero;
 
                 // set flags to close and clear values...
                 a_bIsOpen = false;

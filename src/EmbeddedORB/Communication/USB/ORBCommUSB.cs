@@ -64,10 +64,10 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.USB
                 }
 
                 // The remaining time is what the driver wait gets; if the deadline has already
-                // passed, the full timeout is used instead.
+                // passed, it does not wait.
                 int l_iPartTimeout = l_iEndTick - Environment.TickCount;
                 if (l_iPartTimeout < 0)
-                    l_iPartTimeout = p_iTimeout;
+                    l_iPartTimeout = 0;
 
                 a_oUsbPort.waitReceptionEvent(l_iPartTimeout);
             }
