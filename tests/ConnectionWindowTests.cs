@@ -81,6 +81,22 @@ namespace Selrelix.EROA.Tests
         }
 
         [Theory, InlineData(typeof(ConnectionWindow)), InlineData(typeof(KryptonConnectionWindow))]
+        public void DialogShownASecondTimeLoadsAgain(Type p_oDialog)
+        {
+            Form l_oDialog = (Form)Activator.CreateInstance(p_oDialog);
+            int l_iLoads = 0;
+            l_oDialog.Load += (s, e) => l_iLoads++;
+            Timer l_oCloser = new Timer { Interval = 200 };
+            l_oCloser.Tick += (s, e) => l_oDialog.Close();
+            l_oCloser.Start();
+            l_oDialog.ShowDialog();
+            l_oDialog.ShowDialog();
+            l_oCloser.Dispose();
+            Assert.Equal(2, l_iLoads);
+            l_oDialog.Dispose();
+        }
+
+        [Theory, InlineData(typeof(ConnectionWindow)), InlineData(typeof(KryptonConnectionWindow))]
         public void ConnectOpensTcpUdpAndUsbLinksAndAFailureOpensNone(Type p_oDialog)
         {
             foreach (bool l_bUDP in new[] { false, true })
@@ -127,6 +143,9 @@ namespace Selrelix.EROA.Tests
                 Assert.Equal(l_aosArgs.Last(), l_oDialog.createCommandLineConnection(l_aosArgs));
                 assertHello(l_oDialog.CommunicationInterface);
             }
+            // An unknown switch after a connection leaves none.
+            l_oDialog.createCommandLineConnection(new[] { "program", "-x" });
+            Assert.Null(l_oDialog.CommunicationInterface);
             l_oDialog.Dispose();
         }
 

@@ -52,12 +52,12 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
         /// </summary>
         public void closeConnection()
         {
-            // The field keeps the closed instance, so CommunicationInterface still returns it
-            // after this call.
+            // The field is cleared, so CommunicationInterface returns null after this call.
             if (a_oOrbCommunication != null)
             {
                 a_osConnectionInformation = "no connection";
                 a_oOrbCommunication.close();
+                a_oOrbCommunication = null;
             }
         }
 
@@ -206,6 +206,7 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
             }
             catch (Exception exc)
             {
+                a_osConnectionInformation = "no connection";
                 throw exc;
             }
         }
@@ -230,6 +231,11 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
                 // throw FormatException.
                 if (p_aosCommandLineArgs[1].Equals("-s"))
                 {
+                    if (p_aosCommandLineArgs.Length < 4)
+                    {
+                        throw new ArgumentException("-s needs a port and a baudrate.");
+                    }
+
                     int iBaudrate = int.Parse(p_aosCommandLineArgs[3]);
 
                     if (p_aosCommandLineArgs.Length > 4)
@@ -250,7 +256,12 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
                         rosProgramPath = p_aosCommandLineArgs[3];
                     }
 
-                    connectUsb(D2XX_Driver.listAvailableDevices()[0], iBaudrate);
+                    List<D2XX_DeviceInformation> oDevices = D2XX_Driver.listAvailableDevices();
+                    if (oDevices.Count == 0)
+                    {
+                        throw new System.IO.IOException("No USB device found.");
+                    }
+                    connectUsb(oDevices[0], iBaudrate);
                 }
                 else if (p_aosCommandLineArgs[1].Equals("-ip"))
                 {

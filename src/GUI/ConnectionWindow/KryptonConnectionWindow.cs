@@ -62,7 +62,7 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
     }
 
     /// <summary>
-    /// Does nothing when no link was ever created; the object is kept after closing.
+    /// Does nothing when no link was ever created; the object is dropped after closing.
     /// </summary>
     public void closeConnection()
     {
@@ -70,6 +70,7 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
       {
         a_osConnectionInformation = "No Connection";
         a_oOrbCommunication.close();
+        a_oOrbCommunication = null;
       }// if
     }
 
@@ -104,8 +105,8 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
 
     public void connectSerial(string p_osPortName, int p_iBaudrate)
     {
-      // The previous link is closed first, so a failed connect leaves the old link closed;
-      // CommunicationInterface still returns the closed object.
+      // The previous link is closed first, so a failed connect leaves no link;
+      // CommunicationInterface then returns null.
       closeConnection();
       try
       {
@@ -192,6 +193,7 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
       }
       catch(Exception e)
       {
+        a_osConnectionInformation = "No Connection";
         throw e;
       }//try 
     }//connect
@@ -212,8 +214,12 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
       {
         if(p_aosCommandLineArgs[1].Equals("-s"))
         {
-          // Expects "-s <port> <baudrate> [path]"; a missing argument throws
-          // IndexOutOfRangeException and a non-numeric baudrate throws FormatException.
+          // Expects "-s <port> <baudrate> [path]"; a missing argument throws ArgumentException
+          // and a non-numeric baudrate throws FormatException.
+          if(p_aosCommandLineArgs.Length < 4)
+          {
+            throw new ArgumentException("-s needs a port and a baudrate.");
+          }//if
           int iBaudrate = int.Parse(p_aosCommandLineArgs[3]);
           if(p_aosCommandLineArgs.Length > 4)
           {
@@ -224,13 +230,18 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
         else if(p_aosCommandLineArgs[1].Equals("-u"))
         {
           // Expects "-u <baudrate> [path]" and always connects to the first listed device; with no
-          // devices the indexer throws.
+          // devices it throws IOException.
           int iBaudrate = int.Parse(p_aosCommandLineArgs[2]);
           if(p_aosCommandLineArgs.Length > 3)
           {
             osPath_CMD_Param = p_aosCommandLineArgs[3];
           }//if
-          connectUsb(D2XX_Driver.listAvailableDevices()[0], iBaudrate);
+          List<D2XX_DeviceInformation> oDevices = D2XX_Driver.listAvailableDevices();
+          if(oDevices.Count == 0)
+          {
+            throw new System.IO.IOException("No USB device found.");
+          }//if
+          connectUsb(oDevices[0], iBaudrate);
         }
         else if(p_aosCommandLineArgs[1].Equals("-ip"))
         {
@@ -317,9 +328,9 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
       initSerial();
       initUsb();
 
-      // The bindings are only added when the navigator has none; they are added to the combo
-      // boxes, not the navigator, so this test stays true and every Load adds them again.
-      if(guiTC_ConnectionModes.DataBindings.Count == 0)
+      // The bindings are only added when the first combo box has none, so a second Load does not
+      // add them again.
+      if(guiCB_SerialSelectPort.DataBindings.Count == 0)
       {
         // Bindings come after initSerial and initUsb so the stored indexes are applied to combo
         // boxes that already hold their items.
