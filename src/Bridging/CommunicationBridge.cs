@@ -31,11 +31,11 @@ namespace Selrelix.EROA.Bridging
         #endregion
 
         #region Constructors
-        public CommunicationBridge(ORB_Communication p_oSourceInterface, ORB_Communication p_oDestinationInterface, int p_iIncomeTimeout)
+        public CommunicationBridge(ORB_Communication p_oSourceInterface, ORB_Communication p_oDestinationInterface, int p_iInactivityTimeout)
         {
             a_oSourceInterface = p_oSourceInterface;
             a_oDestinationInterface = p_oDestinationInterface;
-            a_iInactivityTimeout = p_iIncomeTimeout;
+            a_iInactivityTimeout = p_iInactivityTimeout;
         }
         #endregion
 

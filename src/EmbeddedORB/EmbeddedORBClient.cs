@@ -32,7 +32,7 @@ namespace Selrelix.EROA.EmbeddedORB
         protected int a_iInterfaceTimeout = EIOP_TIMEOUT_DEFAULT;
         protected bool a_bInterfaceTimeoutRelay = false;
         protected int a_iRetries;
-        protected int a_iRetryLatentencyTime;
+        protected int a_iRetryLatencyTime;
         #endregion
 
         #region Properties
@@ -86,7 +86,7 @@ namespace Selrelix.EROA.EmbeddedORB
         /// <summary>
         /// Values outside 0..1000 ms are ignored; 0 means retry without pausing.
         /// </summary>
-        public int RetryLatencyTime { get { return a_iRetryLatentencyTime; } set { if ((value >= 0) && (value <= EIOP_LATENCY_MAX)) a_iRetryLatentencyTime = value; } }
+        public int RetryLatencyTime { get { return a_iRetryLatencyTime; } set { if ((value >= 0) && (value <= EIOP_LATENCY_MAX)) a_iRetryLatencyTime = value; } }
         #endregion
 
         #region Constructors
@@ -187,8 +187,8 @@ namespace Selrelix.EROA.EmbeddedORB
                             if (l_iRetries <= 0)
                                 throw e;
                             else
-                                if (a_iRetryLatentencyTime > 0)
-                                    Thread.Sleep(a_iRetryLatentencyTime);
+                                if (a_iRetryLatencyTime > 0)
+                                    Thread.Sleep(a_iRetryLatencyTime);
                         }
 
                         l_iRetries--;

@@ -11,12 +11,12 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
 		public const ushort CRC_POLY_CCITT = 0x1021;
 
 		/// <summary>
-		/// CRC inital reminder for CTTIT
+		/// CRC initial remainder for CCITT
 		/// </summary>
 		public const ushort CRC_REM_CCITT = 0xffff;
 
 		/// <summary>
-		/// crc XOR for CTTIT
+		/// crc XOR for CCITT
 		/// </summary>
 		public const ushort CRC_XOR_CCITT = 0x0;
 
@@ -24,7 +24,7 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
 
 		private ushort a_usPolynom;
 
-		private ushort a_usInitialReminder;
+		private ushort a_usInitialRemainder;
   
 		private ushort a_usFinalXORValue;
 
@@ -47,12 +47,12 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
 		/// Ininitalisation of the lookup table and creates empty CRC.
 		/// </summary>
 		/// <param name="p_usPolynom">CRC polynom</param>
-		/// <param name="p_usInitialReminder">CRC reminder</param>
+		/// <param name="p_usInitialRemainder">CRC remainder</param>
 		/// <param name="p_usFinalXORValue">CRC xor</param>
-		public CRC_Calculator(ushort p_usPolynom, ushort p_usInitialReminder, ushort p_usFinalXORValue)
+		public CRC_Calculator(ushort p_usPolynom, ushort p_usInitialRemainder, ushort p_usFinalXORValue)
 		{
 			a_usPolynom = p_usPolynom;
-			a_usInitialReminder = p_usInitialReminder;
+			a_usInitialRemainder = p_usInitialRemainder;
 			a_usFinalXORValue = p_usFinalXORValue;
 			a_ausLookUpTable = new ushort[256];
 			byte i;
@@ -74,7 +74,7 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
 				}
 				a_ausLookUpTable[usActual] = usRemainder;
 			}
-			a_usCRCValue = a_usInitialReminder;
+			a_usCRCValue = a_usInitialRemainder;
 		}
 
 		/// <summary>
@@ -100,7 +100,7 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
 		/// </summary>
 		public void reset()
 		{
-			a_usCRCValue = a_usInitialReminder;
+			a_usCRCValue = a_usInitialRemainder;
 		}
 	}
 }

@@ -317,25 +317,25 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
 
         public byte[] readByteArray(byte p_btSize)
         {
-            byte[] piByteArray = new byte[p_btSize];
+            byte[] abtByteArray = new byte[p_btSize];
 
             for (int x = 0; x < p_btSize; x++)
             {
-                piByteArray[x] = this.readByte();
+                abtByteArray[x] = this.readByte();
             }
 
-            return piByteArray;
+            return abtByteArray;
         }
 
         /// <summary>
         /// p_btSize rules, not the array length. A size larger than the array throws
         /// IndexOutOfRange after the earlier elements are already written.
         /// </summary>
-        public void writeByteArray(byte[] p_iByteArray, byte p_btSize)
+        public void writeByteArray(byte[] p_abtByteArray, byte p_btSize)
         {
             for (int x = 0; x < p_btSize; x++)
             {
-                this.writeByte(p_iByteArray[x]);
+                this.writeByte(p_abtByteArray[x]);
             }
         }
 
@@ -352,21 +352,21 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
 
         public int[] readIntArray(byte p_btSize)
         {
-            int[] piIntArray = new int[p_btSize];
+            int[] aiIntArray = new int[p_btSize];
 
             for (int x = 0; x < p_btSize; x++)
             {
-                piIntArray[x] = this.readInt();
+                aiIntArray[x] = this.readInt();
             }
 
-            return piIntArray;
+            return aiIntArray;
         }
 
-        public void writeIntArray(int[] p_iIntArray, byte p_btSize)
+        public void writeIntArray(int[] p_aiIntArray, byte p_btSize)
         {
             for (int x = 0; x < p_btSize; x++)
             {
-                this.writeInt(p_iIntArray[x]);
+                this.writeInt(p_aiIntArray[x]);
             }
         }
 
@@ -382,21 +382,21 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
 
         public float[] readFloatArray(byte p_btSize)
         {
-            float[] piFloatArray = new float[p_btSize];
+            float[] afFloatArray = new float[p_btSize];
 
             for (int x = 0; x < p_btSize; x++)
             {
-                piFloatArray[x] = this.readFloat();
+                afFloatArray[x] = this.readFloat();
             }
 
-            return piFloatArray;
+            return afFloatArray;
         }
 
-        public void writeFloatArray(float[] p_iFloatArray, byte p_btSize)
+        public void writeFloatArray(float[] p_afFloatArray, byte p_btSize)
         {
             for (int x = 0; x < p_btSize; x++)
             {
-                this.writeFloat(p_iFloatArray[x]);
+                this.writeFloat(p_afFloatArray[x]);
             }
         }
 
@@ -412,21 +412,21 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
 
         public double[] readDoubleArray(byte p_btSize)
         {
-            double[] piDoubleArray = new double[p_btSize];
+            double[] adDoubleArray = new double[p_btSize];
 
             for (int x = 0; x < p_btSize; x++)
             {
-                piDoubleArray[x] = this.readDouble();
+                adDoubleArray[x] = this.readDouble();
             }
 
-            return piDoubleArray;
+            return adDoubleArray;
         }
 
-        public void writeDoubleArray(double[] p_iDoubleArray, byte p_btSize)
+        public void writeDoubleArray(double[] p_adDoubleArray, byte p_btSize)
         {
             for (int x = 0; x < p_btSize; x++)
             {
-                this.writeDouble(p_iDoubleArray[x]);
+                this.writeDouble(p_adDoubleArray[x]);
             }
         }
 
@@ -442,21 +442,21 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
 
         public bool[] readBoolArray(byte p_btSize)
         {
-            bool[] pbBooleanArray = new bool[p_btSize];
+            bool[] abBoolArray = new bool[p_btSize];
 
             for (int x = 0; x < p_btSize; x++)
             {
-                pbBooleanArray[x] = this.readBool();
+                abBoolArray[x] = this.readBool();
             }
 
-            return pbBooleanArray;
+            return abBoolArray;
         }
 
-        public void writeBoolArray(bool[] p_iBoolArray, byte p_btSize)
+        public void writeBoolArray(bool[] p_abBoolArray, byte p_btSize)
         {
             for (int x = 0; x < p_btSize; x++)
             {
-                this.writeBool(p_iBoolArray[x]);
+                this.writeBool(p_abBoolArray[x]);
             }
         }
 

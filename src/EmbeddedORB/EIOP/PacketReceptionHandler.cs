@@ -9,7 +9,7 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
     public class PacketReceptionHandler
     {
         #region Attributes
-        protected uint l_uiEIOP_Identifier_Buffer;
+        protected uint a_uiEIOP_Identifier_Buffer;
         protected ReceptionMode a_enReceptionMode;
         protected byte a_btActualPosition;
         protected byte[] a_btInputStream;
@@ -29,7 +29,7 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
         #region Methods
         public void reset()
         {
-            l_uiEIOP_Identifier_Buffer = 0;
+            a_uiEIOP_Identifier_Buffer = 0;
             a_btActualPosition = 0;
             a_oReceptionPacket = null;
             a_enReceptionMode = ReceptionMode.Preamble;
@@ -43,12 +43,12 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
                 {
                     // The last four bytes are kept as a sliding window, with the newest byte at
                     // the top, so a preamble is found at any byte offset.
-                    l_uiEIOP_Identifier_Buffer >>= 8;
-                    l_uiEIOP_Identifier_Buffer |= ((uint)p_btByte << 24);
+                    a_uiEIOP_Identifier_Buffer >>= 8;
+                    a_uiEIOP_Identifier_Buffer |= ((uint)p_btByte << 24);
 
-                    if (l_uiEIOP_Identifier_Buffer == 0x504F4945)
+                    if (a_uiEIOP_Identifier_Buffer == 0x504F4945)
                     {
-                        l_uiEIOP_Identifier_Buffer = 0;
+                        a_uiEIOP_Identifier_Buffer = 0;
                         a_btActualPosition = 0;
                         a_oReceptionPacket = new EIOP_DataPacket();
 

@@ -68,9 +68,9 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
         {
             // detect available COM ports
             guiCB_SerialSelectPort.Items.Clear();
-            foreach (string serailPortName in SerialPort.GetPortNames())
+            foreach (string osPortName in SerialPort.GetPortNames())
             {
-                guiCB_SerialSelectPort.Items.Add(serailPortName);
+                guiCB_SerialSelectPort.Items.Add(osPortName);
             }
 
             guiCB_SerialSelectBaudrate.Items.Clear();

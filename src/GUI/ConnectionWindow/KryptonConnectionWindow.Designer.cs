@@ -46,7 +46,7 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
             this.guiL_UsbBaudrate = new ComponentFactory.Krypton.Toolkit.KryptonLabel();
             this.guiL_UsbDevice = new ComponentFactory.Krypton.Toolkit.KryptonLabel();
             this.guiB_ConnectUSB = new ComponentFactory.Krypton.Toolkit.KryptonButton();
-            this.guiTB_TCP_IP = new ComponentFactory.Krypton.Navigator.KryptonPage();
+            this.guiTP_TCP_IP = new ComponentFactory.Krypton.Navigator.KryptonPage();
             this.guiTB_IP_Address = new ComponentFactory.Krypton.Toolkit.KryptonTextBox();
             this.guiCHB_UDP = new ComponentFactory.Krypton.Toolkit.KryptonCheckBox();
             this.guiTB_Port = new ComponentFactory.Krypton.Toolkit.KryptonTextBox();
@@ -65,8 +65,8 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
             this.guiTP_USB.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.guiCB_UsbSelectBaudrate)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.guiCB_UsbSelectDevice)).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)(this.guiTB_TCP_IP)).BeginInit();
-            this.guiTB_TCP_IP.SuspendLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.guiTP_TCP_IP)).BeginInit();
+            this.guiTP_TCP_IP.SuspendLayout();
             this.SuspendLayout();
             // 
             // kryptonManager
@@ -115,7 +115,7 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
             this.guiTC_ConnectionModes.Pages.AddRange(new ComponentFactory.Krypton.Navigator.KryptonPage[] {
             this.guiTP_Serial,
             this.guiTP_USB,
-            this.guiTB_TCP_IP});
+            this.guiTP_TCP_IP});
             this.guiTC_ConnectionModes.PageBackStyle = ComponentFactory.Krypton.Toolkit.PaletteBackStyle.ControlClient;
             this.guiTC_ConnectionModes.SelectedIndex = 2;
             this.guiTC_ConnectionModes.Size = new System.Drawing.Size(409, 197);
@@ -238,23 +238,23 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
             this.guiB_ConnectUSB.Values.Text = "&Connect";
             this.guiB_ConnectUSB.Click += new System.EventHandler(this.guiB_ConnectUSB_Click);
             // 
-            // guiTB_TCP_IP
+            // guiTP_TCP_IP
             // 
-            this.guiTB_TCP_IP.AutoHiddenSlideSize = new System.Drawing.Size(200, 200);
-            this.guiTB_TCP_IP.Controls.Add(this.guiTB_IP_Address);
-            this.guiTB_TCP_IP.Controls.Add(this.guiCHB_UDP);
-            this.guiTB_TCP_IP.Controls.Add(this.guiTB_Port);
-            this.guiTB_TCP_IP.Controls.Add(this.guiL_PortIP);
-            this.guiTB_TCP_IP.Controls.Add(this.guiL_AddressIP);
-            this.guiTB_TCP_IP.Controls.Add(this.guiB_ConnectTCP);
-            this.guiTB_TCP_IP.Flags = 65534;
-            this.guiTB_TCP_IP.LastVisibleSet = true;
-            this.guiTB_TCP_IP.MinimumSize = new System.Drawing.Size(50, 50);
-            this.guiTB_TCP_IP.Name = "guiTB_TCP_IP";
-            this.guiTB_TCP_IP.Size = new System.Drawing.Size(405, 169);
-            this.guiTB_TCP_IP.Text = "TCP / IP";
-            this.guiTB_TCP_IP.ToolTipTitle = "Page ToolTip";
-            this.guiTB_TCP_IP.UniqueName = "8DBBF43ADEB34D45D69F92DAC9118363";
+            this.guiTP_TCP_IP.AutoHiddenSlideSize = new System.Drawing.Size(200, 200);
+            this.guiTP_TCP_IP.Controls.Add(this.guiTB_IP_Address);
+            this.guiTP_TCP_IP.Controls.Add(this.guiCHB_UDP);
+            this.guiTP_TCP_IP.Controls.Add(this.guiTB_Port);
+            this.guiTP_TCP_IP.Controls.Add(this.guiL_PortIP);
+            this.guiTP_TCP_IP.Controls.Add(this.guiL_AddressIP);
+            this.guiTP_TCP_IP.Controls.Add(this.guiB_ConnectTCP);
+            this.guiTP_TCP_IP.Flags = 65534;
+            this.guiTP_TCP_IP.LastVisibleSet = true;
+            this.guiTP_TCP_IP.MinimumSize = new System.Drawing.Size(50, 50);
+            this.guiTP_TCP_IP.Name = "guiTP_TCP_IP";
+            this.guiTP_TCP_IP.Size = new System.Drawing.Size(405, 169);
+            this.guiTP_TCP_IP.Text = "TCP / IP";
+            this.guiTP_TCP_IP.ToolTipTitle = "Page ToolTip";
+            this.guiTP_TCP_IP.UniqueName = "8DBBF43ADEB34D45D69F92DAC9118363";
             // 
             // guiTB_IP_Address
             // 
@@ -338,9 +338,9 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
             this.guiTP_USB.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.guiCB_UsbSelectBaudrate)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.guiCB_UsbSelectDevice)).EndInit();
-            ((System.ComponentModel.ISupportInitialize)(this.guiTB_TCP_IP)).EndInit();
-            this.guiTB_TCP_IP.ResumeLayout(false);
-            this.guiTB_TCP_IP.PerformLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.guiTP_TCP_IP)).EndInit();
+            this.guiTP_TCP_IP.ResumeLayout(false);
+            this.guiTP_TCP_IP.PerformLayout();
             this.ResumeLayout(false);
 
         }
@@ -352,7 +352,7 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
         private ComponentFactory.Krypton.Navigator.KryptonNavigator guiTC_ConnectionModes;
         private ComponentFactory.Krypton.Navigator.KryptonPage guiTP_Serial;
         private ComponentFactory.Krypton.Navigator.KryptonPage guiTP_USB;
-        private ComponentFactory.Krypton.Navigator.KryptonPage guiTB_TCP_IP;
+        private ComponentFactory.Krypton.Navigator.KryptonPage guiTP_TCP_IP;
         private ComponentFactory.Krypton.Toolkit.KryptonLabel guiL_SerialPort;
         private ComponentFactory.Krypton.Toolkit.KryptonLabel guiL_SerialBaudrate;
         private ComponentFactory.Krypton.Toolkit.KryptonComboBox guiCB_SerialSelectPort;

@@ -243,15 +243,15 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.SerialInterface
             return l_btBuffer[0];
         }
 
-        public void write(byte[] a_btWriteBytes)
+        public void write(byte[] p_abtWriteBytes)
         {
             int lpNumberOfBytesWritten = 0;
 
             OVERLAPPED l_stOverlapped = new OVERLAPPED();
 
             // A failed or short write throws, as a read that gets no byte does.
-            if (!WriteFile(a_oHandle, a_btWriteBytes, a_btWriteBytes.Length, ref lpNumberOfBytesWritten, ref l_stOverlapped)
-                || (lpNumberOfBytesWritten != a_btWriteBytes.Length))
+            if (!WriteFile(a_oHandle, p_abtWriteBytes, p_abtWriteBytes.Length, ref lpNumberOfBytesWritten, ref l_stOverlapped)
+                || (lpNumberOfBytesWritten != p_abtWriteBytes.Length))
                 throw new Exception("Byte write timeout.");
         }
         #endregion

@@ -107,14 +107,14 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.SerialInterface
 			{
 				// With a sync count of 3 and a 10-byte packet the frame is 13 bytes: three 0xFF
 				// then the packet.
-				byte[] syncChar = new byte[a_iSyncCount + abtPacket.Length];
+				byte[] abtSyncedPacket = new byte[a_iSyncCount + abtPacket.Length];
 				for (int i = 0; i < a_iSyncCount; i++)
 				{
-					syncChar[i] = SYNC_CHARACTER;
+					abtSyncedPacket[i] = SYNC_CHARACTER;
 				}
-				abtPacket.CopyTo(syncChar, a_iSyncCount);	// stream after the SYNC-Chars. 
+				abtPacket.CopyTo(abtSyncedPacket, a_iSyncCount);	// stream after the SYNC-Chars. 
 
-				abtPacket = syncChar;
+				abtPacket = abtSyncedPacket;
 			}
 
 			a_oSerialPort.Write(abtPacket, 0, abtPacket.Length);

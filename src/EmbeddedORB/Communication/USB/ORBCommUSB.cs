@@ -79,24 +79,24 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.USB
 
         public void send(EIOP.EIOP_DataPacket p_oEIOP_Packet)
         {
-            byte[] l_btInputStream = p_oEIOP_Packet.PacketStream;
+            byte[] l_abtPacketStream = p_oEIOP_Packet.PacketStream;
 
             //check Synchronization count and add bytes if needed
             if (a_iSyncCount > 0)
             {
                 // With Synchronization set to 3, a 20-byte packet goes out as 23 bytes, three 0xFF
                 // bytes followed by the packet.
-                byte[] l_btSyncedInputStream = new byte[a_iSyncCount + l_btInputStream.Length];
+                byte[] l_abtSyncedPacketStream = new byte[a_iSyncCount + l_abtPacketStream.Length];
 
                 for (int i = 0; i < a_iSyncCount; i++)
-                    l_btSyncedInputStream[i] = SYNC_CHARACTER;
+                    l_abtSyncedPacketStream[i] = SYNC_CHARACTER;
 
-                l_btInputStream.CopyTo(l_btSyncedInputStream, a_iSyncCount);
+                l_abtPacketStream.CopyTo(l_abtSyncedPacketStream, a_iSyncCount);
 
-                l_btInputStream = l_btSyncedInputStream;
+                l_abtPacketStream = l_abtSyncedPacketStream;
             }
             //send data stream
-            a_oUsbPort.write(l_btInputStream);
+            a_oUsbPort.write(l_abtPacketStream);
         }
 
         public int Synchronization
