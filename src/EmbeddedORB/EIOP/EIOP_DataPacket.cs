@@ -46,9 +46,9 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
         UInt16 a_usCRC                = 0;
 
         // Instance of CRC calculator
-        CRC_Calculator a_oCRC_Calculator = new CRC_Calculator( 0x1021,    // BV(15) + BV(12) + BV(5) + BV(0)
-                                                               0xFFFF,
-                                                               0 );
+        CRC_Calculator a_oCRC_Calculator = new CRC_Calculator( CRC_Calculator.CRC_POLY_CCITT,    // BV(15) + BV(12) + BV(5) + BV(0)
+                                                               CRC_Calculator.CRC_REM_CCITT,
+                                                               CRC_Calculator.CRC_XOR_CCITT );
 
         // Creation of data packet buffer
         List<byte> a_oDataPacketBuffer = new List<byte>();

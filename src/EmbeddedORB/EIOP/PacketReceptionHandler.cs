@@ -46,7 +46,7 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
                     a_uiEIOP_Identifier_Buffer >>= 8;
                     a_uiEIOP_Identifier_Buffer |= ((uint)p_btByte << 24);
 
-                    if (a_uiEIOP_Identifier_Buffer == 0x504F4945)
+                    if (a_uiEIOP_Identifier_Buffer == EIOP_DataPacket.EIOP_PREAMBLE)
                     {
                         a_uiEIOP_Identifier_Buffer = 0;
                         a_btActualPosition = 0;
@@ -78,7 +78,7 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
                         {
                             // With no payload the two-byte CRC buffer is set up directly, skipping
                             // Data mode.
-                            a_btInputStream = new byte[2];
+                            a_btInputStream = new byte[EIOP_DataPacket.EIOP_CRC_LENGTH];
                             a_enReceptionMode = ReceptionMode.CRC;
                         }
                     }
@@ -89,7 +89,7 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
                     if ((a_btActualPosition >= a_oReceptionPacket.DataLength))
                     {
                         a_oReceptionPacket.DataPacketStream = a_btInputStream;
-                        a_btInputStream = new byte[2];
+                        a_btInputStream = new byte[EIOP_DataPacket.EIOP_CRC_LENGTH];
                         a_btActualPosition = 0;
                         a_enReceptionMode = ReceptionMode.CRC;
                     }
@@ -97,7 +97,7 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
                 case ReceptionMode.CRC:
                 {
                     a_btInputStream[a_btActualPosition++] = p_btByte;
-                    if (a_btActualPosition >= 2)
+                    if (a_btActualPosition >= EIOP_DataPacket.EIOP_CRC_LENGTH)
                     {
                         // The two CRC bytes are combined in machine byte order by BitConverter,
                         // which is little-endian on Windows.

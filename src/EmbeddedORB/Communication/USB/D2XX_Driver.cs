@@ -415,10 +415,10 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.USB
                 FT_GetModemStatus(a_PortHandle, ref uiModemStatus);
 
                 // Modem status bits: 0x10 CTS, 0x20 DSR, 0x40 RI, 0x80 DCD.
-                a_bCTS = ((uiModemStatus & 0x00000010) != 0);
-                a_bDSR = ((uiModemStatus & 0x00000020) != 0);
-                a_bRI = ((uiModemStatus & 0x00000040) != 0);
-                a_bDCD = ((uiModemStatus & 0x00000080) != 0);
+                a_bCTS = ((uiModemStatus & (uint)FT_MODEM_STATUS.CTS) != 0);
+                a_bDSR = ((uiModemStatus & (uint)FT_MODEM_STATUS.DSR) != 0);
+                a_bRI = ((uiModemStatus & (uint)FT_MODEM_STATUS.RI) != 0);
+                a_bDCD = ((uiModemStatus & (uint)FT_MODEM_STATUS.DCD) != 0);
             }
             catch { }
         }
@@ -486,7 +486,7 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.USB
             // create event handling for reception handling
             a_oReceptionEvent = CreateEvent(System.IntPtr.Zero, false, false, "");
             // Mask 1 signals the event when any character is received.
-            FT_SetEventNotification(a_PortHandle, (uint)1, a_oReceptionEvent);
+            FT_SetEventNotification(a_PortHandle, (uint)FT_EVENTS.RX_CHAR, a_oReceptionEvent);
         }
 
 
@@ -531,7 +531,7 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.USB
             try
             {
                 // Mask 3 clears both receive and transmit buffers.
-                FT_Purge(a_PortHandle, 3);
+                FT_Purge(a_PortHandle, (uint)(FT_PURGE_MODE.FT_PURGE_RX | FT_PURGE_MODE.FT_PURGE_TX));
             }
             catch { }
         }
