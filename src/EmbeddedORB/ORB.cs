@@ -23,15 +23,15 @@ namespace Selrelix.EROA.EmbeddedORB
     /// </summary>
     public enum eSkeletonExecutionError : UInt32
     {
-        eEAO_OK                 = (UInt32)0,
-        eEAO_ERROR_UNKNOWN      = (UInt32)1,
-        eEAO_READ_ERROR         = (UInt32)2,
-        eEAO_WRITE_ERROR        = (UInt32)4,
-        eEAO_OUT_OF_RANGE       = (UInt32)8,
-        eEAO_OUT_OF_UPPER_BOUNDARY=(UInt32)16,
-        eEAO_OUT_OF_LOWER_BOUNDARY=(UInt32)32,
-        eEAO_HARDWARE_ERROR     = (UInt32)64,
-        eEAO_NOT_IMPLEMENTED    = (UInt32)0x80000000,
+        eEAO_OK                 = 0,
+        eEAO_ERROR_UNKNOWN      = 1,
+        eEAO_READ_ERROR         = 2,
+        eEAO_WRITE_ERROR        = 4,
+        eEAO_OUT_OF_RANGE       = 8,
+        eEAO_OUT_OF_UPPER_BOUNDARY=16,
+        eEAO_OUT_OF_LOWER_BOUNDARY=32,
+        eEAO_HARDWARE_ERROR     = 64,
+        eEAO_NOT_IMPLEMENTED    = 0x80000000,
     }
 
     public enum eEIOP_Error

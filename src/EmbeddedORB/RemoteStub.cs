@@ -178,11 +178,10 @@ namespace Selrelix.EROA.EmbeddedORB
         {
             EIOP_DataPacket oRequestPacket = prepareDataRequest(p_iFunctionId);
             oRequestPacket.writeByte(p_btByteValue);
-            EIOP_DataPacket oResponsePacket;
             lock (a_oORB.CommunicationInterface)
             {
                 sendDataRequest(oRequestPacket);
-                oResponsePacket = receiveDataResponse();
+                receiveDataResponse();
             }
         }
 
@@ -203,11 +202,10 @@ namespace Selrelix.EROA.EmbeddedORB
         {
             EIOP_DataPacket oRequestPacket = prepareDataRequest(p_iFunctionId);
             oRequestPacket.writeInt(p_iIntValue);
-            EIOP_DataPacket oResponsePacket;
             lock (a_oORB.CommunicationInterface)
             {
                 sendDataRequest(oRequestPacket);
-                oResponsePacket = receiveDataResponse();
+                receiveDataResponse();
             }
         }
 
@@ -228,11 +226,10 @@ namespace Selrelix.EROA.EmbeddedORB
         {
             EIOP_DataPacket oRequestPacket = prepareDataRequest(p_iFunctionId);
             oRequestPacket.writeFloat(p_fFloatValue);
-            EIOP_DataPacket oResponsePacket;
             lock (a_oORB.CommunicationInterface)
             {
                 sendDataRequest(oRequestPacket);
-                oResponsePacket = receiveDataResponse();
+                receiveDataResponse();
             }
         }
 
@@ -253,11 +250,10 @@ namespace Selrelix.EROA.EmbeddedORB
         {
             EIOP_DataPacket oRequestPacket = prepareDataRequest(p_iFunctionId);
             oRequestPacket.writeDouble(p_dDoubleValue);
-            EIOP_DataPacket oResponsePacket;
             lock (a_oORB.CommunicationInterface)
             {
                 sendDataRequest(oRequestPacket);
-                oResponsePacket = receiveDataResponse();
+                receiveDataResponse();
             }
         }
 
@@ -278,11 +274,10 @@ namespace Selrelix.EROA.EmbeddedORB
         {
             EIOP_DataPacket oRequestPacket = prepareDataRequest(p_iFunctionId);
             oRequestPacket.writeBool(p_bBoolValue);
-            EIOP_DataPacket oResponsePacket;
             lock (a_oORB.CommunicationInterface)
             {
                 sendDataRequest(oRequestPacket);
-                oResponsePacket = receiveDataResponse();
+                receiveDataResponse();
             }
         }
 
@@ -303,11 +298,10 @@ namespace Selrelix.EROA.EmbeddedORB
         {
             EIOP_DataPacket oRequestPacket = prepareDataRequest(p_iFunctionId);
             oRequestPacket.writeString8(p_osStringValue);
-            EIOP_DataPacket oResponsePacket;
             lock (a_oORB.CommunicationInterface)
             {
                 sendDataRequest(oRequestPacket);
-                oResponsePacket = receiveDataResponse();
+                receiveDataResponse();
             }
         }
 
@@ -328,11 +322,10 @@ namespace Selrelix.EROA.EmbeddedORB
         {
             EIOP_DataPacket oRequestPacket = prepareDataRequest(p_iFunctionId);
             oRequestPacket.writeString16(p_osStringValue);
-            EIOP_DataPacket oResponsePacket;
             lock (a_oORB.CommunicationInterface)
             {
                 sendDataRequest(oRequestPacket);
-                oResponsePacket = receiveDataResponse();
+                receiveDataResponse();
             }
         }
 
@@ -353,11 +346,10 @@ namespace Selrelix.EROA.EmbeddedORB
         {
             EIOP_DataPacket oRequestPacket = prepareDataRequest(p_iFunctionId);
             oRequestPacket.writeString32(p_osStringValue);
-            EIOP_DataPacket oResponsePacket;
             lock (a_oORB.CommunicationInterface)
             {
                 sendDataRequest(oRequestPacket);
-                oResponsePacket = receiveDataResponse();
+                receiveDataResponse();
             }
         }
 
@@ -378,11 +370,10 @@ namespace Selrelix.EROA.EmbeddedORB
         {
             EIOP_DataPacket oRequestPacket = prepareDataRequest(p_iFunctionId);
             oRequestPacket.writeString64(p_osStringValue);
-            EIOP_DataPacket oResponsePacket;
             lock (a_oORB.CommunicationInterface)
             {
                 sendDataRequest(oRequestPacket);
-                oResponsePacket = receiveDataResponse();
+                receiveDataResponse();
             }
         }
     }

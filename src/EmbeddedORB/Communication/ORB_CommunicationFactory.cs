@@ -36,7 +36,7 @@ namespace Selrelix.EROA.EmbeddedORB.Communication
             NativeSerialPort oSerial = new NativeSerialPort();
             // The integer is cast unchanged, so callers must pass the numeric value the enum
             // expects.
-            oSerial.BaudRate = (NS_BAUD_RATES)(uint)p_iBaudRate;
+            oSerial.BaudRate = (NS_BAUD_RATES)p_iBaudRate;
             oSerial.PortName = p_osPortName;
             oSerial.DataBits = NS_WORD_LENGTH.BITS_8;
             oSerial.StopBits = NS_STOP_BITS.STOP_BITS_1;
@@ -55,7 +55,7 @@ namespace Selrelix.EROA.EmbeddedORB.Communication
             // open USB
             D2XX_Driver oFtdi = new D2XX_Driver();
             
-            oFtdi.BaudRate = (FT_BAUD_RATES)(uint)p_iBaudRate;
+            oFtdi.BaudRate = (FT_BAUD_RATES)p_iBaudRate;
             oFtdi.DataBits = FT_WORD_LENGTH.FT_BITS_8;
             oFtdi.StopBits = FT_STOP_BITS.FT_STOP_BITS_1;
             oFtdi.Parity = FT_PARITY.FT_PARITY_NONE;

@@ -195,10 +195,10 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
         {
             get
             {
-                byte[] abtPacketStream = new byte[(UInt32)(EIOP_PREAMBLE_LENGTH
-                                                         + EIOP_HEADER_LENGTH
-                                                         + a_btDataLength
-                                                         + EIOP_CRC_LENGTH)];
+                byte[] abtPacketStream = new byte[EIOP_PREAMBLE_LENGTH
+                                                + EIOP_HEADER_LENGTH
+                                                + a_btDataLength
+                                                + EIOP_CRC_LENGTH];
 
                 BitConverter.GetBytes(EIOP_PREAMBLE).CopyTo(abtPacketStream, 0);
                 BitConverter.GetBytes(a_uiDestinationAddress).CopyTo(abtPacketStream, EIOP_PREAMBLE_LENGTH);
@@ -272,11 +272,11 @@ namespace Selrelix.EROA.EmbeddedORB.EIOP
         {
             a_oDataPacketBuffer.AddRange(p_abtData);
 
-            if (a_oDataPacketBuffer.Count > (UInt32)EIOP_DATA_PACKET_LENGTH)
+            if (a_oDataPacketBuffer.Count > EIOP_DATA_PACKET_LENGTH)
             {
                 a_btDataLength = (byte)EIOP_DATA_PACKET_LENGTH;
 
-                a_oDataPacketBuffer.RemoveRange((Int32)EIOP_DATA_PACKET_LENGTH, (a_oDataPacketBuffer.Count - EIOP_DATA_PACKET_LENGTH));
+                a_oDataPacketBuffer.RemoveRange(EIOP_DATA_PACKET_LENGTH, (a_oDataPacketBuffer.Count - EIOP_DATA_PACKET_LENGTH));
 
                 throw new EIOP_DataPacketException("To much data for EIOP packet!");
             }

@@ -10,11 +10,10 @@ namespace Selrelix.EROA.GUI.Util
         /// </summary>
         public static UInt32 parseAddress(String p_osAddressString)
         {
-            UInt32 uiAddress = UInt32.MaxValue;
+            UInt32 uiAddress;
 
             // parse ORB address
-            String osAddressString = p_osAddressString;
-            osAddressString = osAddressString.ToUpper();
+            String osAddressString = p_osAddressString.ToUpper();
             if (osAddressString.Contains("0X"))
             {
                 osAddressString = osAddressString.Replace("0X", "");

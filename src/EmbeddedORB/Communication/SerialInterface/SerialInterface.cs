@@ -35,16 +35,16 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.SerialInterface
     /// </summary>
     public enum NS_RTS_CONTROL : uint
     {
-        CONTROL_DISABLE = (uint)0 << 12,
-        CONTROL_ENABLE = (uint)1 << 12,
-        CONTROL_HANDSHAKE = (uint)2 << 12,
-        CONTROL_TOGGLE = (uint)3 << 12,
+        CONTROL_DISABLE = 0 << 12,
+        CONTROL_ENABLE = 1 << 12,
+        CONTROL_HANDSHAKE = 2 << 12,
+        CONTROL_TOGGLE = 3 << 12,
     }
 
     public enum NS_DTR_CONTROL : uint
     {
-        CONTROL_DISABLE = (uint)0 << 4,
-        CONTROL_ENABLE = (uint)1 << 4,
-        CONTROL_HANDSHAKE = (uint)2 << 4,
+        CONTROL_DISABLE = 0 << 4,
+        CONTROL_ENABLE = 1 << 4,
+        CONTROL_HANDSHAKE = 2 << 4,
     }
 }

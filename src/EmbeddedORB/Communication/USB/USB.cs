@@ -7,8 +7,8 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.USB
     enum FT_ACCESS_PARAMETER : uint
     {
         FT_LIST_NUMBER_ONLY = (uint)1 << 31,
-        FT_LIST_BY_INDEX = (uint)(1 << 30),
-        FT_LIST_ALL = (uint)(1 << 29),
+        FT_LIST_BY_INDEX = 1 << 30,
+        FT_LIST_ALL = 1 << 29,
         FT_OPEN_BY_SERIAL_NUMBER = 1,
         FT_OPEN_BY_DESCRIPTION = 2,
         FT_OPEN_BY_LOCATION = 4
