@@ -200,7 +200,7 @@ namespace Selrelix.EROA.GUI.ConnectionWindow
 
     #endregion
 
-    #region
+    #region Command line
 
     /// <summary>
     /// Returns the optional trailing path argument, or null when it is absent or the switch is not

@@ -17,7 +17,7 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.SerialInterface
 
         #endregion
 
-        #region Atttributes
+        #region Attributes
         protected string a_osPortName = "COM1";
         protected NS_BAUD_RATES a_enBaudRate = NS_BAUD_RATES.CBR_9600;
         protected NS_WORD_LENGTH a_enWordLength = NS_WORD_LENGTH.BITS_8;  //8 Bits

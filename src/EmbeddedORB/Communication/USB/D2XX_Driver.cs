@@ -9,7 +9,7 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.USB
 
     //**************************************************************************
     // Helper class for device information
-    #region null
+    #region helper class for device information
 
     public class D2XX_DeviceInformation
     {
@@ -37,7 +37,7 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.USB
 
         //**************************************************************************
         // References to FT dependent functions
-        #region null
+        #region references to FT dependent functions
 
         // ListDevices (serial number)
         [DllImport("FTD2XX.dll")]
@@ -170,7 +170,7 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.USB
 
         //*******************************************************
         // Fields
-        #region null
+        #region fields
 
         protected uint a_PortHandle = 0;
         /***/
@@ -203,7 +203,7 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.USB
 
         //**************************************************************************
         // Helper methods
-        #region "null"
+        #region helper methods
 
         public static List<D2XX_DeviceInformation> listAvailableDevices()
         {
@@ -306,7 +306,7 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.USB
 
         //*******************************************************
         // Updating
-        #region properties
+        #region updating
 
         /// <summary>
         /// update serial parameter of baudrate
@@ -445,7 +445,7 @@ namespace Selrelix.EROA.EmbeddedORB.Communication.USB
 
         //*******************************************************
         // Methods
-        #region properties
+        #region methods
 
         /// <summary>
         /// Open a fixed device
